@@ -34,7 +34,8 @@ class TdsSession
                         w.Done(TokenWriter.DONE, 0, 0);
                         break;
                     case SQLBATCH:
-                        Program.Execute(Encoding.Unicode.GetString(data, SkipHeaders(data), data.Length - SkipHeaders(data)), new(), w, false);
+                        int start = SkipHeaders(data);
+                        Program.Execute(Encoding.Unicode.GetString(data, start, data.Length - start), new(), w, false);
                         break;
                     case RPC:
                         var (sql, parameters) = ReadRpc(data);
