@@ -25,7 +25,8 @@ namespace farma2sql
             using (StreamReader sr = File.OpenText(@".\" + script + ".sql"))
             {
                 chars = new char[sr.BaseStream.Length];
-                sr.Read(chars, 0, (int)sr.BaseStream.Length);
+                // A byte-order mark or a multi-byte character gives fewer characters than bytes.
+                Array.Resize(ref chars, sr.Read(chars, 0, (int)sr.BaseStream.Length));
             }
 
             StringBuilder csText = new StringBuilder();

@@ -372,7 +372,7 @@ sync_start:
                             }
                             // The load is only recorded when the local row count equals the total
                             // reported at the start. Otherwise the registry row is removed so the
-                            // next pass reloads.
+                            // next SYNC reloads, and this one goes on with the next data set.
                             if (CountDataSet(DS.Key, DS.Description) == count)
                             {
                                 tableAdapter.Update(DS.Description, DS.UrlNews, DS.SchemaCode, dateMod, count, DS.Key);
@@ -381,6 +381,7 @@ sync_start:
                             else
                             {
                                 tableAdapter.Delete(DS.Key);
+                                continue;
                             }
                             // Even after a successful load, control goes back to the start. The
                             // registry now has a date and count, so the next pass takes the

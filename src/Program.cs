@@ -69,14 +69,14 @@ namespace farma2sql
                     {
                         case "FLUSH":
                             {
-                                bool bDropped = true;
+                                bool bDropped = false;
 
                                 if (args.Length == 1)
                                     bDropped |= fLogin.DropTable();
 
                                 if ((args.Length == 1) || (args.Length >= 2 && args[1] == "TABLES"))
                                     bDropped |= fTable.DropTable(true, null);
-                                else if (args.Length >= 2)
+                                else if (args.Length >= 2 && args[1] != "DATA")
                                     bDropped |= fTable.DropTable(true, args[1]);
 
                                 if ((args.Length == 1) || (args.Length >= 2 && args[1] == "DATA"))

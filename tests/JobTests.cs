@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace farma2sql.Tests
@@ -53,6 +54,14 @@ namespace farma2sql.Tests
             Assert.Equal(new[] { "D01|Ditta Uno", "D02|Ditta Due", "D03|" }, f.Query("SELECT * FROM [dbo].[BDF2_DIT01_Ditte] ORDER BY 1"));
             Assert.Equal(new[] { "DIT01|1|3", "PRD01|1|7" }, f.Query("SELECT [Key], [SchemaCode], [farma2sql_NumeroRecord] FROM [dbo].[BDF2_Table] ORDER BY 1"));
             Assert.Equal(new[] { "DIT01|Ditte", "PRD01|Prodotti Farmaceutici" }, f.Query("SELECT [Key], [Text] FROM [dbo].[BDF2_Data] ORDER BY 1"));
+
+            // A load that ends short of the reported count is left to the next SYNC, not repeated.
+            f.Run("FLUSH", "DIT01");
+            WriteChanges("DIT01", "2026-12-01T10:00:00", "DATA_VAR\tTIPO_VAR\tCODDIT\tRAGSOC", "2026-12-01T09:00:00\tI\t\t");
+            var sync = Task.Run(() => f.Run("SYNC"));
+            Assert.True(sync.Wait(60000));
+            Assert.Contains("FINE SINCRONIZZAZIONE TABELLE", sync.Result);
+            Assert.Equal(new[] { "PRD01" }, f.Query("SELECT [Key] FROM [dbo].[BDF2_Table]"));
         }
 
         [Fact]
@@ -111,6 +120,9 @@ namespace farma2sql.Tests
         [Fact]
         public void SyncDataRefillsTheSearchTable()
         {
+            f.UseSettings(new Dictionary<string, string>());
+            string script = Path.Combine(f.ProgramFolder, "Data_Sync.sql");
+            File.WriteAllText(script, "-- Tabella per la ricerca: è riempita ogni volta\r\n" + File.ReadAllText(script), System.Text.Encoding.UTF8);
             FirstSync();
             f.Query("DELETE FROM [dbo].[BDF2_Data]");
             f.Query("UPDATE [dbo].[BDF2_Table] SET [Description]='Ditte e fornitori' WHERE [Key]='DIT01'");

@@ -41,6 +41,9 @@ static class Program
             try
             {
                 long affected;
+                // SQLite stops at a NUL and would prepare the rest of the text forever.
+                if (sql.Contains('\0'))
+                    throw new InvalidOperationException("Incorrect syntax near a NUL character");
                 if (sql.Contains("OPENROWSET(BULK", StringComparison.OrdinalIgnoreCase))
                     affected = BulkInsert(sql);
                 else
