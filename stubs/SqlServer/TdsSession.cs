@@ -268,7 +268,7 @@ class TokenWriter
         {
             string d = declared[i];
             object sample = rows.Select(row => row[i]).FirstOrDefault(v => v is not DBNull);
-            kinds[i] = d.Contains("INT") || (d == "" || d == "INTEGER") && sample is long ? Kind.Int
+            kinds[i] = d.Contains("INT") || (d == "" && sample is long) ? Kind.Int
                 : d.Contains("DATE") ? Kind.DateTime
                 : d.Contains("REAL") || d.Contains("FLOA") || d.Contains("DOUB") || d.Contains("DEC") || d.Contains("NUM") || (d == "" && sample is double) ? Kind.Float
                 : Kind.String;
