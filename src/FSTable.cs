@@ -148,8 +148,7 @@ namespace farma2sql
             try
             {
                 //
-                DateTime dt = DateTime.Now;
-                Program.WriteLog(dt.ToString() + " - INIZIO SINCRONIZZAZIONE TABELLE");
+                Program.WriteLog(DateTime.Now.ToString() + " - INIZIO SINCRONIZZAZIONE TABELLE");
                 //
                 FarmadatiItaliaWebServicesM2Client client = new FarmadatiItaliaWebServicesM2Client();
                 farma2sql.farmaTableAdapters.BDF2_TableTableAdapter tableAdapter = new farma2sql.farmaTableAdapters.BDF2_TableTableAdapter();
@@ -390,9 +389,8 @@ sync_start:
                         }
                         else
                         {
-                            // The cast is safe here, because a null date would have forced the
-                            // full-load branch.
-                            DateTime dateLast = (DateTime)tableTable[0].farma2sql_DataAggiornamento;
+                            // A null date would have forced the full-load branch.
+                            DateTime dateLast = tableTable[0].farma2sql_DataAggiornamento;
                             // The service takes the change date as invariant "dd/MM/yyyy HH:mm",
                             // so seconds are dropped. For example, 5 March 2024 14:07:59 becomes
                             // "05/03/2024 14:07".
@@ -597,8 +595,7 @@ sync_start:
                     }
                 }
                 //
-                dt = DateTime.Now;
-                Program.WriteLog(dt.ToString() + " - FINE SINCRONIZZAZIONE TABELLE");
+                Program.WriteLog(DateTime.Now.ToString() + " - FINE SINCRONIZZAZIONE TABELLE");
                 //
                 return true;
             }
