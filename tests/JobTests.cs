@@ -12,6 +12,7 @@ namespace farma2sql.Tests
     {
         const string Products = "[dbo].[BDF2_PRD01_Prodotti_Farmaceutici]";
         static readonly string[] AllProducts = Enumerable.Range(1, 7).Select(i => "P00" + i + "|Prodotto " + i + "|" + i * 100).ToArray();
+        static readonly string[] AllCompanies = { "D01|Ditta Uno", "D02|Ditta Due", "D03|" };
         readonly Farma2sqlRun f = new Farma2sqlRun();
 
         public void Dispose() => f.Dispose();
@@ -51,7 +52,7 @@ namespace farma2sql.Tests
         {
             FirstSync();
             Assert.Equal(AllProducts, f.Query("SELECT * FROM " + Products + " ORDER BY 1"));
-            Assert.Equal(new[] { "D01|Ditta Uno", "D02|Ditta Due", "D03|" }, f.Query("SELECT * FROM [dbo].[BDF2_DIT01_Ditte] ORDER BY 1"));
+            Assert.Equal(AllCompanies, f.Query("SELECT * FROM [dbo].[BDF2_DIT01_Ditte] ORDER BY 1"));
             Assert.Equal(new[] { "DIT01|1|3", "PRD01|1|7" }, f.Query("SELECT [Key], [SchemaCode], [farma2sql_NumeroRecord] FROM [dbo].[BDF2_Table] ORDER BY 1"));
             Assert.Equal(new[] { "DIT01|Ditte", "PRD01|Prodotti Farmaceutici" }, f.Query("SELECT [Key], [Text] FROM [dbo].[BDF2_Data] ORDER BY 1"));
 
@@ -114,7 +115,7 @@ namespace farma2sql.Tests
             FirstSync();
             Assert.True(File.Exists(bulkFile));
             Assert.Equal(AllProducts, f.Query("SELECT * FROM " + Products + " ORDER BY 1"));
-            Assert.Equal(new[] { "D01|Ditta Uno", "D02|Ditta Due", "D03|" }, f.Query("SELECT * FROM [dbo].[BDF2_DIT01_Ditte] ORDER BY 1"));
+            Assert.Equal(AllCompanies, f.Query("SELECT * FROM [dbo].[BDF2_DIT01_Ditte] ORDER BY 1"));
         }
 
         [Fact]
